@@ -396,10 +396,9 @@ namespace BriraVo
             public bool updatingSW;
             public bool updatingOS;
             /// <summary>
-            /// The reader reports this as an array, so reading it into a single bool can fail to
-            /// parse.
+            /// The reader reports one tune status per antenna port, as an array.
             /// </summary>
-            public bool autotuning;         // Antenna Tune Status
+            public bool[] autotuning;       // Antenna Tune Status
             /// <summary>
             /// The reply lists one bool per antenna port, and the position plus one gives the
             /// 1-based port number used elsewhere.
@@ -1068,11 +1067,10 @@ namespace BriraVo
                     ms.Close();
 
                     // Did we get good data back from the server?
-                    if (outDataPkt != null)
+                    if ((outDataPkt != null) && (outDataPkt.autotuning != null))
                     {
-                        // The sample reply shows autotuning as an array, which a single bool
-                        // cannot read; that parse failure ends up as null.
-                        fRet = outDataPkt.autotuning;
+                        // Tuning is on while any antenna port reports it.
+                        fRet = outDataPkt.autotuning.Contains(true);
                     }
                 }
                 catch
@@ -2903,7 +2901,7 @@ namespace BriraVo
             }
 
             // Notice, Inter-Quey delay is not implemented.
-            if (readerReadMode == TagReaderReadMode.ReadTimeMode)
+            if (readerReadMode == TagReaderReadMode.Timed)
             {
                 Athena_SetContinuousMode(false);
                 if (!Athena_SetSingleMeasurementMode(true))

@@ -223,6 +223,55 @@ namespace BriraVo
 
         #region Internal Functions
 
+        /// <summary>
+        /// Creates the DNS-SD service and its event manager and hooks the handlers below. Returns
+        /// false when the DNS-SD service can't be created, which means Bonjour is not installed.
+        /// </summary>
+        private bool Init()
+        {
+            try
+            {
+                service = new DNSSDService();
+                eventManager = new DNSSDEventManager();
+                eventManager.ServiceFound += new _IDNSSDEvents_ServiceFoundEventHandler(this.ServiceFound);
+                eventManager.ServiceLost += new _IDNSSDEvents_ServiceLostEventHandler(this.ServiceLost);
+                eventManager.ServiceResolved += new _IDNSSDEvents_ServiceResolvedEventHandler(this.ServiceResolved);
+                eventManager.OperationFailed += new _IDNSSDEvents_OperationFailedEventHandler(this.OperationFailed);
+            }
+            catch
+            {
+                service = null;
+                eventManager = null;
+                return false;
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Unhooks the handlers, stops the service and drops both, so that a later Start inits
+        /// again.
+        /// </summary>
+        private void Deinit()
+        {
+            if (eventManager != null)
+            {
+                eventManager.ServiceFound -= new _IDNSSDEvents_ServiceFoundEventHandler(this.ServiceFound);
+                eventManager.ServiceLost -= new _IDNSSDEvents_ServiceLostEventHandler(this.ServiceLost);
+                eventManager.ServiceResolved -= new _IDNSSDEvents_ServiceResolvedEventHandler(this.ServiceResolved);
+                eventManager.OperationFailed -= new _IDNSSDEvents_OperationFailedEventHandler(this.OperationFailed);
+                eventManager = null;
+            }
+
+            if (service != null)
+            {
+                service.Stop();
+                service = null;
+            }
+
+            inited = false;
+        }
+
         bool BrowseComPorts()
         {
             bool didWork = false;

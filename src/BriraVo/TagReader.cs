@@ -1301,7 +1301,7 @@ namespace BriraVo
         /// <summary>
         /// Stops and waits for any running read first, then clears the tag list. Every start
         /// therefore begins with no tags. Returns true only if the worker or radio actually
-        /// started. Modes other than PowerScan and Continuous return false even after
+        /// started. Modes other than Timed and Continuous return false even after
         /// Reader_InitReading succeeds.
         /// </summary>
         public bool StartReading(ReadResultsDelegate resultsDelegate = null)
@@ -1320,9 +1320,9 @@ namespace BriraVo
             started = Reader_InitReading(readerReadMode);
             if (started)
             {
-                if (readerReadMode == TagReaderReadMode.PowerScan)  // power scan
+                if (readerReadMode == TagReaderReadMode.Timed)  // timed reads
                 {
-                    // For PowerScan, the result reports whether the worker is busy right after
+                    // For Timed, the result reports whether the worker is busy right after
                     // RunWorkerAsync.
                     readWorker.RunWorkerAsync();
 
@@ -1515,7 +1515,7 @@ namespace BriraVo
             {
                 switch (readerPortType)
                 {
-                    case TagReaderPortType.Com:
+                    case TagReaderPortType.Serial:
                         readerName = readerName + " on " + this.ReaderPort;
                         break;
                     case TagReaderPortType.Ip:
@@ -1529,7 +1529,7 @@ namespace BriraVo
         }
 
         /// <summary>
-        /// The Com port tries only ThingMagic. The Ip port tries Athena first for Unknown or
+        /// The Serial port tries only ThingMagic. The Ip port tries Athena first for Unknown or
         /// BriraVo, then ThingMagic for Unknown or ThingMagic, and the first non-null result wins.
         /// Any other port type returns null.
         /// </summary>
@@ -1537,7 +1537,7 @@ namespace BriraVo
         {
             TagReader tagReader = null;
 
-            if (portType == TagReaderPortType.Com)
+            if (portType == TagReaderPortType.Serial)
             {
                 if (type == TagReaderType.ThingMagic)  // disallow Athena on comport
                 {

@@ -74,7 +74,7 @@ namespace BriraVo
             String uriString = null;
 
             
-            if (portType == TagReaderPortType.Com)
+            if (portType == TagReaderPortType.Serial)
             {
                 uriString = "tmr:///" + portName;
             }

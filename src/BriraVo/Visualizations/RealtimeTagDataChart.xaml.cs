@@ -526,10 +526,4 @@ namespace BriraVo.Visualizations
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
-
-    public class DateTimeMeasure
-    {
-        public DateTime TimeStamp { get; set; }
-        public double Value { get; set; }
-    }
 }
