@@ -1529,8 +1529,8 @@ namespace BriraVo
         }
 
         /// <summary>
-        /// The Serial port tries only ThingMagic. The Ip port tries Athena first for Unknown or
-        /// BriraVo, then ThingMagic for Unknown or ThingMagic, and the first non-null result wins.
+        /// The Serial port tries only ThingMagic. The Ip port tries Athena first for Unknown, Any or
+        /// BriraVo, then ThingMagic for Unknown, Any or ThingMagic, and the first non-null result wins.
         /// Any other port type returns null.
         /// </summary>
         public static TagReader CreateAndInitialize(TagReaderType type, TagReaderPortType portType, string portName)
@@ -1548,14 +1548,14 @@ namespace BriraVo
             {
                 if(tagReader == null)
                 {
-                    if (type == TagReaderType.Unknown || type == TagReaderType.BriraVo)  // look for Athena
+                    if (type == TagReaderType.Unknown || type == TagReaderType.Any || type == TagReaderType.BriraVo)  // look for Athena
                     {
                         tagReader = AthenaReader.Reader_CreateAndInitialize(portType, portName);
                     }
                 }
                 if(tagReader == null)
                 {
-                    if (type == TagReaderType.Unknown || type == TagReaderType.ThingMagic)  // look for ThingMagic
+                    if (type == TagReaderType.Unknown || type == TagReaderType.Any || type == TagReaderType.ThingMagic)  // look for ThingMagic
                     {
                         tagReader = ThingMagicReader.Reader_CreateAndInitialize(portType, portName);
                     }

@@ -15,6 +15,9 @@ namespace SharedControls
         public GraphPlotTab()
         {
             InitializeComponent();
+            // RSSI is the default choice; it is checked here, once listBoxPlotTags exists for its
+            // Checked handler.
+            radioPlotRssiCode.IsChecked = true;
             // Options and tag selection stay disabled until StartData enables them for a reading
             // run.
             listBoxPlotTags.IsEnabled = false;

@@ -50,7 +50,7 @@ namespace SharedControls
       Reset();
 
       // placeholder to show we're working...
-      var findingString = new { Index = "Searching for tags...", EPC = "", Model = "", Antenna = "", FrequencyCode = "", Rssi = "", SensorCode = "", Temperature = "", TemperatureCode = "", TimeStamp = "", ReadCount = "", FarsensResistance = "", FarsensSoilMoisture = "" };
+      var findingString = new { Index = "Searching for tags...", Epc = "", Model = "", Antenna = "", Frequency = "", RssiCode = "", SensorCode = "", TempDegC = "", TempCode = "", TimeStamp = "", Count = "", FarsensResistance = "", FarsensSoilMoisture = "" };
       // This Add runs on the calling thread without a Dispatcher hop, so StartData must be called
       // from the UI thread.
       tagsListView.Items.Add(findingString);
@@ -83,7 +83,7 @@ namespace SharedControls
 
           // The anonymous row carries every column property as an empty string so each bound
           // column resolves and shows blank.
-          var findingString = new { Index = "Searching for tags...", EPC = "", Model = "", Antenna = "", FrequencyCode = "", Rssi = "", SensorCode = "", Temperature = "", TemperatureCode = "", TimeStamp = "", ReadCount = "", FarsensResistance = "", FarsensSoilMoisture = "" };
+          var findingString = new { Index = "Searching for tags...", Epc = "", Model = "", Antenna = "", Frequency = "", RssiCode = "", SensorCode = "", TempDegC = "", TempCode = "", TimeStamp = "", Count = "", FarsensResistance = "", FarsensSoilMoisture = "" };
           tagsListView.Items.Add(findingString);
         });
         return true;
