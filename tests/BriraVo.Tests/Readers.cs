@@ -107,10 +107,16 @@ namespace BriraVo.Tests
 
         public string Address { get { return "127.0.0.1:" + Port; } }
 
-        /// <summary>The reader's configuration, as /configuration/get gives it.</summary>
-        public JsonObject Configuration()
+        /// <summary>What the reader answers to a GET, as JSON; /configuration/get by default.</summary>
+        public JsonObject Get(string path = "/configuration/get")
         {
-            return JsonNode.Parse(client.GetStringAsync("http://" + Address + "/configuration/get").Result).AsObject();
+            return JsonNode.Parse(client.GetStringAsync("http://" + Address + path).Result).AsObject();
+        }
+
+        /// <summary>The reader as discovery lists it, reached at this stand-in's port.</summary>
+        public DiscoveryData Discovered()
+        {
+            return new DiscoveryData() { Name = "Athena (at 127.0.0.1)", Address = Address, IPAddress = Address, ReaderType = TagReaderType.BriraVo };
         }
 
         public void Dispose()
