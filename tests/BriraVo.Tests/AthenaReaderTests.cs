@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace BriraVo.Tests
@@ -51,7 +52,7 @@ namespace BriraVo.Tests
         }
 
         [Fact]
-        public void Connect_GivesTheReadersDetails_AndNothingListeningFails()
+        public async Task Connect_GivesTheReadersDetails_AndNothingListeningFails()
         {
             TagReader reader = Connect();
 
@@ -64,13 +65,13 @@ namespace BriraVo.Tests
             Assert.Equal(new[] { true, false }, Enumerable.Range(1, 2).Select(reader.IsAntennaConnected));
 
             DiscoveryData nobody = new DiscoveryData() { Name = "nobody", IPAddress = "127.0.0.1:" + Readers.FreePort(), ReaderType = TagReaderType.BriraVo };
-            Assert.False(manager.SelectReader(nobody).Result);
+            Assert.False(await manager.SelectReader(nobody));
         }
 
         [Fact]
-        public void TypedAddress_ConnectsToTheAthenaReader()
+        public async Task TypedAddress_ConnectsToTheAthenaReader()
         {
-            Assert.True(manager.SelectReader(Readers.TypedAddress(standIn.Address)).Result);
+            Assert.True(await manager.SelectReader(Readers.TypedAddress(standIn.Address)));
 
             Assert.Equal("SPSDEVR1-8", manager.ReaderSelected.ReaderModel);
         }

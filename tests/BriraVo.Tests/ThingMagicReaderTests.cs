@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace BriraVo.Tests
@@ -67,13 +68,13 @@ namespace BriraVo.Tests
         }
 
         [Fact]
-        public void Connect_OverTheNetwork_AndNoReaderAtAnotherPort()
+        public async Task Connect_OverTheNetwork_AndNoReaderAtAnotherPort()
         {
             Readers.UseThingMagicDevice(device => device["uri"] = "tmr://127.0.0.1");
             DiscoveryData discovered = new DiscoveryData() { Name = "Mercury (at 127.0.0.1)", Address = "localhost", IPAddress = "127.0.0.1", ReaderType = TagReaderType.ThingMagic };
 
-            Assert.False(manager.SelectReader(Readers.SerialPort("COM4")).Result);
-            Assert.True(manager.SelectReader(discovered).Result);
+            Assert.False(await manager.SelectReader(Readers.SerialPort("COM4")));
+            Assert.True(await manager.SelectReader(discovered));
             Assert.Equal("ThingMagic M6e at 127.0.0.1", manager.ReaderSelected.GetReaderName());
         }
 
