@@ -52,8 +52,6 @@ namespace System.Management
                 {
                     Dictionary<string, object> values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
                     values["Name"] = name.Trim();
-                    // Every listed device counts as working, so it passes ConfigManagerErrorCode = 0.
-                    values["ConfigManagerErrorCode"] = 0u;
                     found.Add(new ManagementObject(values));
                 }
             }

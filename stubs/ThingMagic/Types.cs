@@ -87,8 +87,6 @@ namespace ThingMagic
 
         public byte[] EpcBytes { get; private set; }
 
-        public string EpcString { get { return ByteFormat.ToHex(EpcBytes, "", ""); } }
-
         internal override bool Matches(TagState tag)
         {
             return tag.Epc.SequenceEqual(EpcBytes);
@@ -106,33 +104,30 @@ namespace ThingMagic
 
     public class SimpleReadPlan : ReadPlan
     {
+        private readonly int[] antennas;
+        private readonly TagFilter filter;
+        private readonly TagOp op;
+
+        /// <summary>Every tag speaks GEN2 here, and the weight only shares read time, so neither is kept.</summary>
         public SimpleReadPlan(ICollection<int> antennaList, TagProtocol protocol, TagFilter filter, TagOp op, int weight)
         {
-            Antennas = antennaList == null ? new int[0] : antennaList.ToArray();
-            Protocol = protocol;
-            Filter = filter;
-            Op = op;
-            Weight = weight;
+            antennas = antennaList == null ? new int[0] : antennaList.ToArray();
+            this.filter = filter;
+            this.op = op;
         }
-
-        public int[] Antennas { get; private set; }
-        public TagProtocol Protocol { get; private set; }
-        public TagFilter Filter { get; private set; }
-        public TagOp Op { get; private set; }
-        public int Weight { get; private set; }
 
         internal override IEnumerable<TagReadData> Run(IList<TagState> tags)
         {
             List<TagReadData> reads = new List<TagReadData>();
             foreach (TagState tag in tags)
             {
-                if (!Antennas.Contains(tag.Antenna) || (Filter != null && !Filter.Matches(tag)))
+                if (!antennas.Contains(tag.Antenna) || (filter != null && !filter.Matches(tag)))
                 {
                     continue;
                 }
 
                 byte[] data = new byte[0];
-                Gen2.ReadData readOp = Op as Gen2.ReadData;
+                Gen2.ReadData readOp = op as Gen2.ReadData;
                 if (readOp != null)
                 {
                     ushort[] words = tag.ReadWords(readOp.Bank, readOp.WordAddress, readOp.Len);
@@ -151,16 +146,16 @@ namespace ThingMagic
 
     public class MultiReadPlan : ReadPlan
     {
+        private readonly ReadPlan[] plans;
+
         public MultiReadPlan(ICollection<ReadPlan> plans)
         {
-            Plans = plans.ToArray();
+            this.plans = plans.ToArray();
         }
-
-        public ReadPlan[] Plans { get; private set; }
 
         internal override IEnumerable<TagReadData> Run(IList<TagState> tags)
         {
-            return Plans.SelectMany(plan => plan.Run(tags)).ToList();
+            return plans.SelectMany(plan => plan.Run(tags)).ToList();
         }
     }
 

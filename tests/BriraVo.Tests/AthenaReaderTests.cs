@@ -34,20 +34,7 @@ namespace BriraVo.Tests
         private static Dictionary<string, BraviRenTag> ReadUntilTags(TagReader reader, params string[] epcs)
         {
             Dictionary<string, BraviRenTag> seen = null;
-            using (ManualResetEventSlim done = new ManualResetEventSlim())
-            {
-                Assert.True(reader.StartReading((r, tags) =>
-                {
-                    if (!done.IsSet && epcs.All(epc => tags.Any(t => t.Epc == epc)))
-                    {
-                        seen = tags.ToDictionary(t => t.Epc);
-                        done.Set();
-                    }
-                }));
-                bool passed = done.Wait(TimeSpan.FromSeconds(20));
-                reader.StopReading(true);
-                Assert.True(passed, "the reads never showed every expected tag");
-            }
+            Readers.ReadUntil(reader, tags => epcs.All(epc => tags.Any(t => t.Epc == epc)) && (seen = tags.ToDictionary(t => t.Epc)) != null);
             return seen;
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -7,6 +8,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Text.Json.Nodes;
 using System.Threading;
+using Xunit;
 
 namespace BriraVo.Tests
 {
@@ -66,6 +68,24 @@ namespace BriraVo.Tests
                 {
                     reader.SelectAntenna(index, true);
                 }
+            }
+        }
+
+        /// <summary>Reads until the check passes on one result, then stops reading.</summary>
+        public static void ReadUntil(TagReader reader, Func<List<BraviRenTag>, bool> check)
+        {
+            using (ManualResetEventSlim done = new ManualResetEventSlim())
+            {
+                Assert.True(reader.StartReading((r, tags) =>
+                {
+                    if (!done.IsSet && check(tags))
+                    {
+                        done.Set();
+                    }
+                }));
+                bool passed = done.Wait(TimeSpan.FromSeconds(20));
+                reader.StopReading(true);
+                Assert.True(passed, "the reads never gave what was expected");
             }
         }
 

@@ -28,27 +28,6 @@ namespace BriraVo.Tests
             return reader;
         }
 
-        /// <summary>Reads until the check passes on one result, and returns the number of results taken.</summary>
-        private static int ReadUntil(TagReader reader, Func<List<BraviRenTag>, bool> check)
-        {
-            using (ManualResetEventSlim done = new ManualResetEventSlim())
-            {
-                int results = 0;
-                Assert.True(reader.StartReading((r, tags) =>
-                {
-                    results++;
-                    if (!done.IsSet && check(tags))
-                    {
-                        done.Set();
-                    }
-                }));
-                bool passed = done.Wait(TimeSpan.FromSeconds(20));
-                reader.StopReading(true);
-                Assert.True(passed, "the reads never gave what was expected");
-                return results;
-            }
-        }
-
         [Fact]
         public void Connect_OverSerialPort_GivesTheReadersDetails()
         {
@@ -85,7 +64,7 @@ namespace BriraVo.Tests
             reader.ReaderDataTypes = Readers.AllDataTypes;
             Dictionary<string, string[]> seen = null;
 
-            ReadUntil(reader, tags =>
+            Readers.ReadUntil(reader, tags =>
             {
                 seen = tags.ToDictionary(t => t.Epc, t => new[] { t.ModelWithName, t.SensorCode, t.RssiCode, t.TempCode, t.TempDegC,
                     t.FarsensResistance.ToString("F0"), t.FarsensSoilMoisture.ToString("F1") });
@@ -136,7 +115,7 @@ namespace BriraVo.Tests
             reader.ReaderTari = TagReader.TagReaderRadioTari.Tari6_25us;
             reader.ReaderSession = TagReader.TagReaderRadioSession.S1;
             reader.ReaderTarget = TagReader.TagReaderRadioTarget.B;
-            ReadUntil(reader, tags => true);
+            Readers.ReadUntil(reader, tags => true);
 
             Assert.Equal(ThingMagic.Reader.Region.EU3, device.ParamGet("/reader/region/id"));
             Assert.Equal(new[] { new[] { 1, 3150 }, new[] { 2, 2000 } }, (int[][])device.ParamGet("/reader/radio/portReadPowerList"));
@@ -153,7 +132,7 @@ namespace BriraVo.Tests
             reader.SetRadioReadPowerLevels(3000, 2000, 1000);
             List<int> powers = new List<int>();
 
-            ReadUntil(reader, tags =>
+            Readers.ReadUntil(reader, tags =>
             {
                 powers.Add(((int[][])device.ParamGet("/reader/radio/portReadPowerList"))[0][1]);
                 return powers.Count == 6;
@@ -186,7 +165,7 @@ namespace BriraVo.Tests
 
             reader.ReaderDataTypes = 0;
             List<string> epcs = null;
-            ReadUntil(reader, tags => (epcs = tags.Select(t => t.Epc).ToList()).Count == 4);
+            Readers.ReadUntil(reader, tags => (epcs = tags.Select(t => t.Epc).ToList()).Count == 4);
             Assert.Contains("E2824022000000000000AAAA", epcs);
             Assert.DoesNotContain(S2Epc, epcs);
         }
