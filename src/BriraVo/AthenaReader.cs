@@ -2488,8 +2488,8 @@ namespace BriraVo
         protected override List<string> Reader_GetAvailableRegions()
         {
             // Somehow, this method gets called too early sometimes and the supported regions list is empty.
-            // As a work around, check for the list to come back empty, and retry the query.
-            while ((supportedRegions == null) || (supportedRegions.Count <= 0))
+            // As a work around, check for the list to come back empty, and retry the query once.
+            if ((supportedRegions == null) || (supportedRegions.Count <= 0))
             {
                 supportedRegions = Athena_GetSupportedRegions();
             }
@@ -2894,7 +2894,8 @@ namespace BriraVo
             // 6.
             Athena_SetQ( true, 0);
             // Radio link settings are posted first and their replies are ignored; only the
-            // hopping, readout mode and continuous-wave replies affect the result.
+            // hopping, readout mode, continuous-wave and, for timed reads, single measurement
+            // mode replies affect the result.
             if (!Athena_InitReading())
             {
                 ret = false;
@@ -2906,6 +2907,7 @@ namespace BriraVo
                 Athena_SetContinuousMode(false);
                 if (!Athena_SetSingleMeasurementMode(true))
                 {
+                    ret = false;
                 }
             }
             else if (readerReadMode == TagReaderReadMode.Continuous)

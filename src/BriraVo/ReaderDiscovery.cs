@@ -285,8 +285,10 @@ namespace BriraVo
                 // The WMI query lists only devices with no Device Manager error. Only names
                 // containing both "(COM" and "M6e" are kept as ThingMagic serial readers.
                 using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_PnPEntity WHERE ConfigManagerErrorCode = 0"))
+                using (ManagementObjectCollection results = searcher.Get())
                 {
-                    foreach (ManagementObject queryObj in searcher.Get())
+                    foreach (ManagementObject queryObj in results)
+                    using (queryObj)
                     {
                         if (queryObj != null && queryObj["Name"] != null && queryObj["Name"].ToString().Contains("(COM") && queryObj["Name"].ToString().Contains("M6e"))
                         {
@@ -408,9 +410,16 @@ namespace BriraVo
                         {
                             discoveryData.Name = data.Name;
                             discoveryData.Address = CleanupForTrailingPeriod(data.Data.HostName); /// Store it first, so it is available in discoveryData.Address
-                            // This is a blocking DNS lookup for each resolved service, and an
-                            // unknown host makes it throw.
-                            IPHostEntry ipHost = System.Net.Dns.GetHostEntry(discoveryData.Address);
+                            // This is a blocking DNS lookup for each resolved service. An unknown
+                            // host leaves the entry with its host name and no IP address.
+                            IPHostEntry ipHost = null;
+                            try
+                            {
+                                ipHost = System.Net.Dns.GetHostEntry(discoveryData.Address);
+                            }
+                            catch (System.Net.Sockets.SocketException)
+                            {
+                            }
                             if (ipHost != null)
                             {
                                 foreach (var addr in ipHost.AddressList)
@@ -467,8 +476,8 @@ namespace BriraVo
          */
         public void ServiceFound(DNSSDService sref, DNSSDFlags flags, uint ifIndex, string serviceName, string regType, string domain)
         {
-            // Names are matched without regard to case. A second sighting only bumps the ref
-            // count, so there is one resolve per service name.
+            // Names are matched without regard to case. A second sighting bumps the ref count,
+            // and resolves again only an entry whose resolve a Stop ended before its result.
             BrowseData browser = this.browseList.FirstOrDefault((data) => String.Compare(serviceName, data.Name, true) == 0);
             if (browser == null)
             {
@@ -488,6 +497,11 @@ namespace BriraVo
             else
             {
                 browser.Refs++; /// increment ref count
+
+                if (browser.Data == null && browser.resolver == null)
+                {
+                    browser.resolver = service.Resolve(0, browser.InterfaceIndex, browser.Name, browser.Type, browser.Domain, eventManager);
+                }
             }
         }
 

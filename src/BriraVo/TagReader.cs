@@ -1360,6 +1360,13 @@ namespace BriraVo
                     {
 
                     }
+
+                    // A failed start stops the consumer again, so it does not spin until the
+                    // caller stops reading.
+                    if (!ret)
+                    {
+                        StopReading();
+                    }
                 }
             }
 

@@ -55,9 +55,10 @@ namespace BriraVo
                 }
 
                 // A failed creation leaves any earlier selected reader in place, and false is
-                // returned.
+                // returned. A new reader replaces the earlier one, which is stopped and closed.
                 if (selectedReader != null)
                 {
+                    CloseReaders();
                     readerSelected = selectedReader;
                     readerSet = true;
                 }

@@ -1344,8 +1344,8 @@ namespace BriraVo
             {
                 // Handlers are attached before StartReading so that tag reads arriving right after
                 // the read starts still reach ContinuousTagRead. Each call adds them again, so
-                // they must be removed by Reader_StopContinuousReading before the next start, or
-                // every tag is processed twice.
+                // they are removed by Reader_StopContinuousReading, or below when the start fails,
+                // before the next start; otherwise every tag is processed twice.
                 tmReader.TagRead += ContinuousTagRead; // register for call-backs.
                 tmReader.ReadException += ContinuousReadException; 
                 // The reader reads for asyncOnTime ms and then idles for asyncOffTime ms in each
@@ -1377,10 +1377,13 @@ namespace BriraVo
                 {
                     tmReader.ParamSet("/reader/read/plan", sensorS2ReadPlans);
                 }
-                else if ((readerDataTypes & TagReaderReadDataType.RssiCodeS3) == TagReaderReadDataType.RssiCodeS3 ||
-                        (readerDataTypes & TagReaderReadDataType.SensorCodeS3) == TagReaderReadDataType.SensorCodeS3)
+                else if ((readerDataTypes & TagReaderReadDataType.RssiCodeS3) == TagReaderReadDataType.RssiCodeS3)
                 {
-                    tmReader.ParamSet("/reader/read/plan", rssiSensorS3ReadPlans);
+                    tmReader.ParamSet("/reader/read/plan", rssiS3ReadPlans);
+                }
+                else if ((readerDataTypes & TagReaderReadDataType.SensorCodeS3) == TagReaderReadDataType.SensorCodeS3)
+                {
+                    tmReader.ParamSet("/reader/read/plan", sensorS3ReadPlans);
                 }
                 else if ((readerDataTypes & TagReaderReadDataType.FarsensAndyData) == TagReaderReadDataType.FarsensAndyData)
                 {
@@ -1399,7 +1402,10 @@ namespace BriraVo
                 retVal = true;
             }
             catch
-            { }
+            {
+                tmReader.TagRead -= ContinuousTagRead;
+                tmReader.ReadException -= ContinuousReadException;
+            }
 
             return retVal;
         }

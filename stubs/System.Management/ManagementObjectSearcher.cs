@@ -2,12 +2,13 @@
 // A Win32_PnPEntity query gives one object per name in the setting WMI_PNP_ENTITIES (names
 // separated by ';'); no setting gives none.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
 namespace System.Management
 {
-    public class ManagementObject
+    public class ManagementObject : IDisposable
     {
         private readonly Dictionary<string, object> properties;
 
@@ -25,6 +26,34 @@ namespace System.Management
                 return value;
             }
         }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public class ManagementObjectCollection : IEnumerable<ManagementObject>, IDisposable
+    {
+        private readonly List<ManagementObject> objects;
+
+        internal ManagementObjectCollection(List<ManagementObject> found)
+        {
+            objects = found;
+        }
+
+        public IEnumerator<ManagementObject> GetEnumerator()
+        {
+            return objects.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+
+        public void Dispose()
+        {
+        }
     }
 
     public class ManagementObjectSearcher : IDisposable
@@ -36,13 +65,13 @@ namespace System.Management
             this.queryString = queryString;
         }
 
-        public IEnumerable<ManagementObject> Get()
+        public ManagementObjectCollection Get()
         {
             List<ManagementObject> found = new List<ManagementObject>();
             Match match = Regex.Match(queryString ?? "", @"\bFROM\s+(\w+)", RegexOptions.IgnoreCase);
             if (!match.Success || String.Compare(match.Groups[1].Value, "Win32_PnPEntity", true) != 0)
             {
-                return found;
+                return new ManagementObjectCollection(found);
             }
 
             string setting = Environment.GetEnvironmentVariable("WMI_PNP_ENTITIES");
@@ -55,7 +84,7 @@ namespace System.Management
                     found.Add(new ManagementObject(values));
                 }
             }
-            return found;
+            return new ManagementObjectCollection(found);
         }
 
         public void Dispose()

@@ -53,6 +53,14 @@ namespace BriraVo.Tests
 
             DiscoveryData nobody = new DiscoveryData() { Name = "nobody", IPAddress = "127.0.0.1:" + Readers.FreePort(), ReaderType = TagReaderType.BriraVo };
             Assert.False(await manager.SelectReader(nobody));
+
+            using (AthenaStandIn noBands = new AthenaStandIn(tags => tags["frequencyBands"] = new JsonArray()))
+            {
+                TagReader bandless = Readers.Select(manager, noBands.Discovered());
+                Task<List<string>> regions = Task.Run(() => bandless.GetAvailableRegions());
+                Assert.Same(regions, await Task.WhenAny(regions, Task.Delay(TimeSpan.FromSeconds(10))));
+                Assert.Empty(await regions);
+            }
         }
 
         [Fact]

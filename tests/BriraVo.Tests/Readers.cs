@@ -105,19 +105,27 @@ namespace BriraVo.Tests
         }
     }
 
-    /// <summary>The Athena reader stand-in, started on a free loopback port with the sample tags file.</summary>
+    /// <summary>The Athena reader stand-in, started on a free loopback port with the sample tags file, changed by edit.</summary>
     public sealed class AthenaStandIn : IDisposable
     {
         private readonly Process process;
         private static readonly HttpClient client = new HttpClient();
 
-        public AthenaStandIn()
+        public AthenaStandIn(Action<JsonObject> edit = null)
         {
             Port = Readers.FreePort();
+            string tagsFile = Readers.RepoFile("stubs/AthenaReader/tags.json");
+            if (edit != null)
+            {
+                JsonObject tags = JsonNode.Parse(File.ReadAllText(tagsFile)).AsObject();
+                edit(tags);
+                tagsFile = Path.Combine(Path.GetTempPath(), "athena-" + Guid.NewGuid().ToString("N") + ".json");
+                File.WriteAllText(tagsFile, tags.ToJsonString());
+            }
             ProcessStartInfo start = new ProcessStartInfo("dotnet");
             start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "AthenaReader.dll"));
             start.ArgumentList.Add(Port.ToString());
-            start.ArgumentList.Add(Readers.RepoFile("stubs/AthenaReader/tags.json"));
+            start.ArgumentList.Add(tagsFile);
             start.RedirectStandardOutput = true;
             process = Process.Start(start);
             process.StandardOutput.ReadLine(); // it prints one line once it listens

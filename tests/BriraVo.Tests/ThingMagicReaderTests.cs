@@ -98,6 +98,11 @@ namespace BriraVo.Tests
 
             Assert.Equal("2300", tempCode);
             Assert.Equal(resultsAtStop, Volatile.Read(ref results));
+
+            reader.ReaderDataTypes = TagReaderReadDataType.RssiCodeS3;
+            Readers.ReadUntil(reader, tags => tags.Any(t => t.Epc == S3Epc && t.RssiCode == "15"));
+            reader.ReaderDataTypes = TagReaderReadDataType.SensorCodeS3;
+            Readers.ReadUntil(reader, tags => tags.Any(t => t.Epc == S3Epc && t.SensorCode == "310"));
         }
 
         [Fact]
@@ -174,7 +179,9 @@ namespace BriraVo.Tests
         public void Close_ReleasesTheReader()
         {
             TagReader reader = ConnectCom4();
-            ThingMagic.Reader device = Readers.Device(reader);
+            ThingMagic.Reader first = Readers.Device(reader);
+            ThingMagic.Reader device = Readers.Device(Readers.Select(manager, Readers.SerialPort("COM4")));
+            Assert.Throws<ThingMagic.ReaderException>(() => first.ParamGet("/reader/version/model"));
 
             Assert.True(manager.CloseReaders());
 

@@ -38,13 +38,12 @@ namespace BriraVo.UI
                     if (data == DependencyProperty.UnsetValue)
                     {
                         // If the element has no UIElement parent, element becomes null.
-                        // ItemFromContainer on the next pass would then get a null argument.
                         element = VisualTreeHelper.GetParent(element) as UIElement;
                     }
 
-                    // Reaching the ListBox means the point was on the list's own chrome, not on an
-                    // item.
-                    if (element == source)
+                    // Reaching the ListBox, or the top of the walk without it, means the point was
+                    // on the list's own chrome, not on an item.
+                    if (element == null || element == source)
                     {
                         return null;
                     }
