@@ -153,7 +153,7 @@ namespace SharedControls
                                 gpioEntry.CheckBoxCtrl.Visibility = Visibility.Visible;
                                 // If the box was checked, this line can raise Unchecked. GpioNum
                                 // is assigned only on the next line, so that handler sees the
-                                // slot's -1.
+                                // slot's -1 and sends nothing; the output was driven low above.
                                 gpioEntry.CheckBoxCtrl.IsChecked = checkState;
                                 gpioEntry.CheckBoxCtrl.IsEnabled = true;
                                 gpioEntry.GpioNum = gpioNum;
@@ -210,8 +210,9 @@ namespace SharedControls
         }
 
         /// <summary>
-        /// Finds the slot by check box reference and drives its output low. Any exception from the
-        /// reader is swallowed, so the box can disagree with the hardware.
+        /// Finds the slot by check box reference and drives its output low; a free slot (-1) sends
+        /// nothing. Any exception from the reader is swallowed, so the box can disagree with the
+        /// hardware.
         /// </summary>
         private void gpioOutCheck_Unchecked(object sender, RoutedEventArgs e)
         {
@@ -230,7 +231,7 @@ namespace SharedControls
                         {
                             return gpioInfo.CheckBoxCtrl == checkBox;
                         });
-                    if (gpioEntry != null)
+                    if (gpioEntry != null && gpioEntry.GpioNum != -1)
                     {
                         int gpioNum = gpioEntry.GpioNum;
                         reader.SetGpioOutput(gpioNum, false);
@@ -252,8 +253,8 @@ namespace SharedControls
         private static string gpioInNoReaderStr = "Select reader on Reader tab";
 
         /// <summary>
-        /// Counterpart of the Unchecked handler: drives the slot's output high, with exceptions
-        /// swallowed in the same way.
+        /// Counterpart of the Unchecked handler: drives the slot's output high. When the reader
+        /// does not set it, the box is cleared again.
         /// </summary>
         private void gpioOutCheck_Checked(object sender, RoutedEventArgs e)
         {
@@ -275,7 +276,10 @@ namespace SharedControls
                     if (gpioEntry != null)
                     {
                         int gpioNum = gpioEntry.GpioNum;
-                        reader.SetGpioOutput(gpioNum, true);
+                        if (!reader.SetGpioOutput(gpioNum, true))
+                        {
+                            checkBox.IsChecked = false;
+                        }
                     }
                 }
             }

@@ -89,6 +89,10 @@ namespace SharedControls
                 {
                     realtimeTagDataChart.ChangeData(RealtimeTagDataChart.DataType.TempDegC);
                 }
+                else if (radioPlotFarsensSoilMoisture.IsChecked == true)
+                {
+                    realtimeTagDataChart.ChangeData(RealtimeTagDataChart.DataType.FarsensSoilMoisture);
+                }
                 realtimeTagDataChart.ChartLegendLocation = LegendLocation.Left;
 
                 // Start plotting data

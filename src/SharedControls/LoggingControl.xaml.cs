@@ -146,8 +146,13 @@ namespace SharedControls
                     logFile = null;
                 }
                 catch {
-                    // The reference is cleared even on failure so the next start opens a fresh
-                    // writer.
+                    // The file is still closed, and the reference is cleared even on failure so
+                    // the next start opens a fresh writer.
+                    try {
+                        logFile.Dispose();
+                    }
+                    catch {
+                    }
                     logFile = null;
                 }
             }
@@ -157,8 +162,8 @@ namespace SharedControls
         {
             // If logging to the file
             if (logFile != null) {
-                // Any write or queue failure ends the rest of this batch silently, and the method
-                // still returns true.
+                // Any write or queue failure ends the rest of this batch, and the method then
+                // returns false.
                 try {
                     // Output the new data to the file and message queue.
                     foreach (BraviRenTag tag in tagList) {
@@ -228,7 +233,7 @@ namespace SharedControls
                     }
                 }
                 catch {
-
+                    return false;
                 }
             }
 

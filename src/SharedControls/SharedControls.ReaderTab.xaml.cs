@@ -1589,8 +1589,7 @@ namespace SharedControls
         /// <param name="e">Argument for this event</param>
         private void readerModelCheck_Checked(object sender, RoutedEventArgs e)
         {
-            // In continuous mode, ticking model clears the other data options. Unlike the other
-            // handlers, it does not clear the Farsens option.
+            // In continuous mode, ticking model clears the other data options.
             if (readerContinuousReadCheck.IsChecked == true)
             {
                 readerTempCodeCheck.IsChecked = false;
@@ -1599,6 +1598,7 @@ namespace SharedControls
                 readerRssiCodeS2Check.IsChecked = false;
                 readerSensorCodeS3Check.IsChecked = false;
                 readerRssiCodeS3Check.IsChecked = false;
+                readerFarsensDataCheck.IsChecked = false;
             }
         }
 
@@ -1847,8 +1847,13 @@ namespace SharedControls
                     BeginStatus("Antenna Tuning", "Running antenna tuning. Please wait as this may take a while...");
 
                     //Do the work on a background thread
-                    await AntennaTuneAsync(reader);
+                    bool success = await AntennaTuneAsync(reader);
                     EndStatus();
+
+                    if (!success)
+                    {
+                        MessageBox.Show("Antenna tuning failed.", "Antenna Tuning Failed", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    }
                 }
             }
         }
