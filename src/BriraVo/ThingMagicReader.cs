@@ -1344,8 +1344,8 @@ namespace BriraVo
             {
                 // Handlers are attached before StartReading so that tag reads arriving right after
                 // the read starts still reach ContinuousTagRead. Each call adds them again, so
-                // they are removed by Reader_StopContinuousReading, or below when the start fails,
-                // before the next start; otherwise every tag is processed twice.
+                // they must be removed by Reader_StopContinuousReading before the next start, or
+                // every tag is processed twice. TagReader.StartReading calls it when this fails.
                 tmReader.TagRead += ContinuousTagRead; // register for call-backs.
                 tmReader.ReadException += ContinuousReadException; 
                 // The reader reads for asyncOnTime ms and then idles for asyncOffTime ms in each
@@ -1402,10 +1402,7 @@ namespace BriraVo
                 retVal = true;
             }
             catch
-            {
-                tmReader.TagRead -= ContinuousTagRead;
-                tmReader.ReadException -= ContinuousReadException;
-            }
+            { }
 
             return retVal;
         }
