@@ -684,11 +684,10 @@ namespace BriraVo
                 // synchronization context, so the wait cannot deadlock there. Any failure or
                 // non-success status returns null and adds one to requestExceptionCount.
                 var response = Task.Run(() => httpClient.PostAsync(requestPath, content)).Result;
-                var responseMsg = response;
                 //response.Content.ReadStringAsync().Wait() would also work in addition to response.Result
                 //However, need to wrap in try catch otherwise an AggregateEceoption is thrown.  
-                responseMsg.EnsureSuccessStatusCode();
-                responseString = Task.Run(() => responseMsg.Content.ReadAsStringAsync()).Result;
+                response.EnsureSuccessStatusCode();
+                responseString = Task.Run(() => response.Content.ReadAsStringAsync()).Result;
             }
             catch
             {
@@ -724,11 +723,10 @@ namespace BriraVo
                 // A non-success HTTP status also returns null, so callers cannot tell a refused
                 // request from a network failure.
                 var response = Task.Run(() => httpClient.GetAsync(requestPath)).Result;
-                HttpResponseMessage responseMsg = response;
                 //response.Content.ReadStringAsync().Wait() would also work in addition to response.Result
                 //However, need to wrap in try catch otherwise an AggregateEceoption is thrown.  
-                responseMsg.EnsureSuccessStatusCode();
-                responseString = Task.Run(() => responseMsg.Content.ReadAsStringAsync()).Result;
+                response.EnsureSuccessStatusCode();
+                responseString = Task.Run(() => response.Content.ReadAsStringAsync()).Result;
             }
             catch
             {
@@ -2383,21 +2381,13 @@ namespace BriraVo
         // Query the minimum radio power
         protected override int Reader_RadioPowerMin()
         {
-            int radioPwr = 0;
-
-            radioPwr = radioPowerMin;
-
-            return radioPwr;
+            return radioPowerMin;
         }
 
         // Query the maximum radio power
         protected override int Reader_RadioPowerMax()
         {
-            int radioPwr = 0;
-
-            radioPwr = radioPowerMax;
-
-            return radioPwr;
+            return radioPowerMax;
         }
 
         // Query and update the radio power minimum and maximum values
@@ -2454,11 +2444,7 @@ namespace BriraVo
         {
             // This returns the cached value from creation or the last confirmed set; it does not
             // query the reader.
-            string currentRegion = null;
-
-            currentRegion = this.currentRegion;
-
-            return currentRegion;
+            return this.currentRegion;
         }
 
         // Set the current region

@@ -829,13 +829,11 @@ namespace BriraVo
         }
         public string FarsensTempDegCStrFromFarsensTemp( double fromFarsensTemp )
         {
-            double tempDegreesC = fromFarsensTemp;
             // InvalidTempDegC shows as an empty string. Valid temperatures use invariant culture,
             // so a point is always the decimal separator.
-            if( tempDegreesC != InvalidTempDegC )
+            if( fromFarsensTemp != InvalidTempDegC )
             {
-                string tempAsString = tempDegreesC.ToString( "F2", CultureInfo.InvariantCulture );
-                return tempAsString;
+                return fromFarsensTemp.ToString( "F2", CultureInfo.InvariantCulture );
             }
             return "";
         }
@@ -856,10 +854,9 @@ namespace BriraVo
             {
                 if( tempCal.CRCValid == true )
                 {
-                    int tempCode = fromTempCode;
-                    if( tempCode != -1 )
+                    if( fromTempCode != -1 )
                     {
-                        double tempDegreesC = tempCal.TempCode2TempDegreesC( tempCode );
+                        double tempDegreesC = tempCal.TempCode2TempDegreesC( fromTempCode );
                         string tempAsString = tempDegreesC.ToString( "F2", CultureInfo.InvariantCulture );
                         return tempAsString;
                     }
@@ -902,13 +899,12 @@ namespace BriraVo
         }
         public string FarsensResistanceStrFromResistance(double fromResistance)
         {           
-            double resistance = fromResistance;
             string resistanceAsString = "";
             // -1 means there is no reading, which gives an empty string. Values are formatted with
             // two decimals in invariant culture.
-            if( resistance != -1 )
+            if( fromResistance != -1 )
             {
-                resistanceAsString = resistance.ToString( "F2", CultureInfo.InvariantCulture );
+                resistanceAsString = fromResistance.ToString( "F2", CultureInfo.InvariantCulture );
             }
             return resistanceAsString;
         }
@@ -943,12 +939,11 @@ namespace BriraVo
         }
         public string FarsensSoilMoistureStrFromMoistureLevel( double fromMoistureLevel )
         {
-            double soilMoisture = fromMoistureLevel;
             string soilMoistureAsString = "";
             // -1 means there is no reading. Moisture is shown with one decimal.
-            if( soilMoisture != -1 )
+            if( fromMoistureLevel != -1 )
             {
-                soilMoistureAsString = soilMoisture.ToString( "F1", CultureInfo.InvariantCulture );
+                soilMoistureAsString = fromMoistureLevel.ToString( "F1", CultureInfo.InvariantCulture );
             }
             return soilMoistureAsString;
         }
@@ -961,12 +956,11 @@ namespace BriraVo
         }
         public double FarsensTemperatureFromResistance(double fromResistance)
         {
-            double faresensR = fromResistance;
             // -1 is the "no reading" value from FarsensResistance. Any other value is passed to
             // Math.Log as it is.
-            if( faresensR != -1 )
+            if( fromResistance != -1 )
             {
-                double tempLog = Math.Log( faresensR );
+                double tempLog = Math.Log( fromResistance );
                 // This is a log fit of temperature against resistance. For example, R = 1000 gives
                 // ln(R) = 6.908, and 247.16 - 24.13 * 6.908 = 80.47 °C. Larger resistance gives
                 // lower temperature.
@@ -980,17 +974,14 @@ namespace BriraVo
         {
             get
             {
-                int temp = tagReadCount;
-                return temp;
+                return tagReadCount;
             }
         }
         public string CountStr
         {
             get
             {
-                int count = tagReadCount;
-                string temp = count.ToString();
-                return temp;
+                return tagReadCount.ToString();
             }
         }
 

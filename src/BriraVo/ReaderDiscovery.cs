@@ -367,7 +367,7 @@ namespace BriraVo
         string CleanupForTrailingPeriod(string toCleanStr)
         {
             //check if there is a trailing '.', and remove it
-            string cleanedStr = (string)toCleanStr.Clone();
+            string cleanedStr;
             if (toCleanStr[toCleanStr.Length - 1] == '.')
             {
                 cleanedStr = toCleanStr.Remove(toCleanStr.Length - 1);

@@ -98,12 +98,11 @@ namespace BriraVo
 
                 // Voltage-divider form against a 1023 full scale, e.g. B = 512, A = 10000 gives
                 // (1023/512 - 1) * 10000 ≈ 9980.5.
-                double d = ((1023.0 / ((double)B)) - 1) * A;
+                double d = ((1023.0 / B) - 1) * A;
                 return d;
             }
             else if(modelType == BraviRenTag.FarsensModelType.Rocky_RMeter_RM)
             {
-                double result = -1;
                 if(moistureData[0] != 0xAA)
                 {
                     return -1;
@@ -119,8 +118,7 @@ namespace BriraVo
                 byte[] bytes = new byte[4] { moistureData[2], moistureData[3], moistureData[4], moistureData[5] };
               
                 float ff = BitConverter.ToSingle(bytes, 0);
-                result = ff;
-                return result;
+                return ff;
             }
             return -1;
         }
@@ -171,7 +169,7 @@ namespace BriraVo
                     return -1;
                 }
 
-                double Resist = ((1023.0 / ((double)B)) - 1) * A;
+                double Resist = ((1023.0 / B) - 1) * A;
                 // Maps log10 of resistance linearly, 100 at 100 ohm and 0 at 100 Mohm, e.g. 10000
                 // ohm -> (8 - 4) * 100 / 6 ≈ 66.7, then clamped to 0..100.
                 PF = (8.0 - Math.Log10(Resist)) * 100 / 6;

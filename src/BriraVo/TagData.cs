@@ -92,8 +92,7 @@ namespace BriraVo
         {
             get
             {
-                DateTime date = timeStamp;
-                return date.ToString("yyyy-MM-ddTHH:mm:ss.fff");
+                return timeStamp.ToString("yyyy-MM-ddTHH:mm:ss.fff");
             }
         }
 

@@ -48,8 +48,7 @@ namespace BriraVo
             // Matching is an exact, case-sensitive string comparison, so the same EPC in different
             // letter case is stored as two tags. If duplicates ever got into the list, only the
             // first one would be returned and updated.
-            BraviRenTag matchingTag = tagList.FirstOrDefault(tag => tag.Epc == epc);
-            return matchingTag;
+            return tagList.FirstOrDefault(tag => tag.Epc == epc);
         }
 
         /// <summary>

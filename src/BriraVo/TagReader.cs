@@ -157,9 +157,7 @@ namespace BriraVo
         /// </summary>
         public string ReadDelayminutes()
         {
-            string ret = "";
-            ret = (radioReadDelaySetting/60000).ToString();
-            return ret;
+            return (radioReadDelaySetting/60000).ToString();
         }
 
         /// <summary>
@@ -182,22 +180,18 @@ namespace BriraVo
 
         public int ReadDelayMin()
         {
-            int ret = 0;
-            ret = readDelayMin;
-            return ret;
+            return readDelayMin;
         }
 
         public int ReadDelayMax()
         {
-            int ret = 0;
-            ret = readDelayMax;
-            return ret;
+            return readDelayMax;
         }
 
         private TagReaderReadMode readerReadMode;
         public TagReaderReadMode SetReadMode(TagReaderReadMode newReadMode)
         {
-            TagReaderReadMode oldReadMode = readerReadMode; ;
+            TagReaderReadMode oldReadMode = readerReadMode;
             readerReadMode = newReadMode;
 
             return oldReadMode;
@@ -219,9 +213,7 @@ namespace BriraVo
 
         public string ReadTimems()
         {
-            string ret = "";
-            ret = radioReadTimeSetting.ToString();
-            return ret;
+            return radioReadTimeSetting.ToString();
         }
 
         /// <summary>
@@ -243,16 +235,12 @@ namespace BriraVo
 
         public int ReadTimeMin()
         {
-            int ret = 0;
-            ret = Reader_ReadTimeMin();
-            return ret;
+            return Reader_ReadTimeMin();
         }
 
         public int ReadTimeMax()
         {
-            int ret = 0;
-            ret = Reader_ReadTimeMax();
-            return ret;
+            return Reader_ReadTimeMax();
         }
 
         public bool IsReadTimeSettingSupported
@@ -286,17 +274,14 @@ namespace BriraVo
         /// </summary>
         public static string PowerToString(double power) //power is in 10 microW increments
         {
-            power = power/(double)100;
-            string str = power.ToString();
-            return str;
+            power = power/100;
+            return power.ToString();
         }
 
         public string RadioReadPowerdBm(int antennaPort = -1)
         {
-            string ret = "";
             double power = radioReadPowerSetting.GetRadioPower(antennaPort);
-            ret = PowerToString(power);
-            return ret;            
+            return PowerToString(power);
         }
 
         /// <summary>
@@ -375,23 +360,17 @@ namespace BriraVo
 
         public int RadioPowerMin()
         {
-            int ret = 0;
-            ret = Reader_RadioPowerMin();
-            return ret;
+            return Reader_RadioPowerMin();
         }
 
         public int RadioPowerMax()
         {
-            int ret = 0;
-            ret = Reader_RadioPowerMax();
-            return ret;
+            return Reader_RadioPowerMax();
         }
 
         private bool UpdateRadioPowerMinMax()
         {
-            bool ret = false;
-            ret = Reader_UpdateRadioPowerMinMax();
-            return ret;
+            return Reader_UpdateRadioPowerMinMax();
         }
 
         public bool IsTargetABSupported
@@ -520,8 +499,7 @@ namespace BriraVo
 
         public static string EncodingToString(TagReaderRadioEncoding encoding)
         {
-            string ret = encoding.ToString();
-            return ret;
+            return encoding.ToString();
         }
 
         public enum TagReaderRadioSession
@@ -598,9 +576,7 @@ namespace BriraVo
 
         public string GetCurrentRegion()
         {
-            string ret = null;
-            ret = Reader_GetCurrentRegion();
-            return ret;
+            return Reader_GetCurrentRegion();
         }
 
         /// <summary>
@@ -609,31 +585,24 @@ namespace BriraVo
         /// </summary>
         public bool SetCurrentRegion(string setRegion)
         {
-            bool ret = false;
-            ret = Reader_SetCurrentRegion(setRegion);
+            bool ret = Reader_SetCurrentRegion(setRegion);
             UpdateRadioPowerMinMax();
             return ret;
         }
 
         public List<string> GetAvailableRegions()
         {
-            List<string> ret = null;
-            ret = Reader_GetAvailableRegions();
-            return ret;
+            return Reader_GetAvailableRegions();
         }
 
         public bool IsAntennaAvailable(int index)
         {
-            bool ret = false;
-            ret = Reader_IsAntennaAvailable(index);
-            return ret;
+            return Reader_IsAntennaAvailable(index);
         }
 
         public bool IsAntennaConnected(int index)
         {
-            bool ret = false;
-            ret = Reader_IsAntennaConnected(index);
-            return ret;
+            return Reader_IsAntennaConnected(index);
         }
 
         public void SelectAntenna(int index, bool setting)
@@ -643,30 +612,22 @@ namespace BriraVo
 
         public int[] GetAvailableGpioOutputs()
         {
-            int[] ret = null;
-            ret = Reader_GetAvailableGpioOutputs();
-            return ret;
+            return Reader_GetAvailableGpioOutputs();
         }
 
         public bool SetGpioOutput(int gpio, bool value)
         {
-            bool ret = false;
-            ret = Reader_SetGpioOutput(gpio, value);
-            return ret;
+            return Reader_SetGpioOutput(gpio, value);
         }
 
         public int[] GetAvailableGpioInputs()
         {
-            int[] ret = null;
-            ret = Reader_GetAvailableGpioInputs();
-            return ret;
+            return Reader_GetAvailableGpioInputs();
         }
 
         public bool GetGpioInput(int gpio)
         {
-            bool ret = false;
-            ret = Reader_GetGpioInput(gpio);
-            return ret;
+            return Reader_GetGpioInput(gpio);
         }
 
         protected TagReaderPortType readerPortType = TagReaderPortType.Unknown;
@@ -713,8 +674,7 @@ namespace BriraVo
 
         public override string ToString()
         {
-            string ret = GetReaderName();
-            return ret;
+            return GetReaderName();
         }
 
         /// <summary>
@@ -954,64 +914,46 @@ namespace BriraVo
 
         private bool ScanForTags(int readTime)
         {
-            bool ret = false;
-            ret = Reader_ScanForTags(readTime);
-            return ret;
+            return Reader_ScanForTags(readTime);
         }
 
         private bool ReadModelNumber(int readTime)
         {
-            bool ret = false;
-            ret = Reader_ReadModelNumber(readTime);
-            return ret;
+            return Reader_ReadModelNumber(readTime);
         }
 
         private bool ReadTempCal(int readTime)
         {
-            bool ret = false;
-            ret = Reader_ReadTempCal(readTime);
-            return ret;
+            return Reader_ReadTempCal(readTime);
         }
         private bool ReadTemp(int readTime)
         {
-            bool ret = false;
-            ret = Reader_ReadTemp(readTime);
-            return ret;
+            return Reader_ReadTemp(readTime);
         }
 
         private bool ReadSensorAndRssi(int readTime, TagModel tagModel)
         {
-            bool ret = false;
-            ret = Reader_ReadSensorAndRssi(readTime, tagModel);
-            return ret;
+            return Reader_ReadSensorAndRssi(readTime, tagModel);
         }
 
         private bool ReadSensorCodeOnly(int readTime, TagModel tagModel)
         {
-            bool ret = false;
-            ret = Reader_ReadSensorCodeOnly(readTime, tagModel);
-            return ret;
+            return Reader_ReadSensorCodeOnly(readTime, tagModel);
         }
 
         private bool ReadRssiCodeOnly(int readTime, TagModel tagModel)
         {
-            bool ret = false;
-            ret = Reader_ReadRssiCodeOnly(readTime, tagModel);
-            return ret;
+            return Reader_ReadRssiCodeOnly(readTime, tagModel);
         }
 
         private bool ReadFarsensAndyData(int readTime)
         {
-            bool ret = false;
-            ret = Reader_ReadFarsensAndyData(readTime);
-            return ret;
+            return Reader_ReadFarsensAndyData(readTime);
         }
 
         private bool ReadFarsensRockyData(int readTime)
         {
-            bool ret = false;
-            ret = Reader_ReadFarsensRockyData(readTime);
-            return ret;
+            return Reader_ReadFarsensRockyData(readTime);
         }
 
         /// <summary>
@@ -1119,8 +1061,8 @@ namespace BriraVo
                 return false;
             }
 
-            bool readFarsensAndyData = (readerDataTypes & TagReaderReadDataType.FarsensAndyData) == TagReaderReadDataType.FarsensAndyData;
-            if (readFarsensAndyData)
+            bool readFarsensData = (readerDataTypes & TagReaderReadDataType.FarsensAndyData) == TagReaderReadDataType.FarsensAndyData;
+            if (readFarsensData)
             {
                 ReadFarsensAndyData(ReadTime);
             }
@@ -1132,10 +1074,8 @@ namespace BriraVo
             }
 
 
-            // The variable is reused for the Rocky flag. It holds the FarsensRockyData bit from
-            // here on, not the Andy bit.
-            readFarsensAndyData = (readerDataTypes & TagReaderReadDataType.FarsensRockyData) == TagReaderReadDataType.FarsensRockyData;
-            if (readFarsensAndyData)
+            readFarsensData = (readerDataTypes & TagReaderReadDataType.FarsensRockyData) == TagReaderReadDataType.FarsensRockyData;
+            if (readFarsensData)
             {
                 ReadFarsensRockyData(ReadTime);
             }
@@ -1194,7 +1134,7 @@ namespace BriraVo
                             // keeps the next read from starting too soon after the radio turns on.
                             Thread.Sleep(radioReadDelayCountms);
                             DateTime dtFinish = DateTime.Now;
-                            TimeSpan diff = (TimeSpan)(dtFinish - dtStart);
+                            TimeSpan diff = dtFinish - dtStart;
                             remainingDelay -= (long)diff.TotalMilliseconds;
                         }
                     }

@@ -209,8 +209,7 @@ namespace BriraVo
             readerDiscoveryStopWatch.Stop();
 
             ///Retrieve the results and add it to the list of discovered readers
-            List<DiscoveryData> discovered = new List<DiscoveryData>();
-            discovered = readerDiscovery.GetDiscoveryData();
+            List<DiscoveryData> discovered = readerDiscovery.GetDiscoveryData();
             // Returns true only when at least one reader, serial or network, was found.
             if (discovered != null && discovered.Count > 0)
             {

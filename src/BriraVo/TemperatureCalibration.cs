@@ -78,8 +78,7 @@ namespace BriraVo
             // Result is four uppercase hex digits, high byte first, to compare with the word read
             // from the tag.
             string retStr = Convert.ToString(crcBytes[1], 16).PadLeft(2, '0') + Convert.ToString(crcBytes[0], 16).PadLeft(2, '0');
-            retStr = retStr.ToUpper();
-            return retStr;
+            return retStr.ToUpper();
         }
 
 
@@ -173,10 +172,10 @@ namespace BriraVo
                 return -1000.0;
             }
 
-            double tempeatureCodeSlope = (Temp2 - Temp1) / (Code2 - Code1);
+            double temperatureCodeSlope = (Temp2 - Temp1) / (Code2 - Code1);
 
             // Linear interpolation, e.g. codes 1000/2000 at 20/40 C give code 1500 -> 30 C.
-            double retTemp = (tempeatureCodeSlope * (code - Code1)) + Temp1;
+            double retTemp = (temperatureCodeSlope * (code - Code1)) + Temp1;
             return retTemp;
         }
 

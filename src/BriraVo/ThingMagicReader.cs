@@ -205,7 +205,7 @@ namespace BriraVo
 
             try
             {
-                object pgObj = (object)rdr.tmReader.ParamGet("/reader/version/productGroup");
+                object pgObj = rdr.tmReader.ParamGet("/reader/version/productGroup");
                 if (pgObj != null)
                 {
                     rdr.readerGroup = pgObj.ToString();
@@ -306,20 +306,12 @@ namespace BriraVo
 
         protected override int Reader_RadioPowerMin()
         {
-            int retVal = 0;
-
-            retVal = tmRadioPowerMin;
-
-            return retVal;
+            return tmRadioPowerMin;
         }
 
         protected override int Reader_RadioPowerMax()
         {
-            int retVal = 0;
-
-            retVal = tmRadioPowerMax;
-
-            return retVal;
+            return tmRadioPowerMax;
         }
 
         /// <summary>
@@ -727,14 +719,14 @@ namespace BriraVo
                     tmReader.ParamSet("/reader/read/plan", sensorS2ReadPlans);
                     TagReadData[] reads = tmReader.Read(readTime);
                     tmReader.ParamSet("/reader/read/plan", rssiS2ReadPlans);
-                    TagReadData[] readsRssI = tmReader.Read(readTime);
+                    TagReadData[] readsRssi = tmReader.Read(readTime);
                     retVal = true;
                     string epc, data;
                     int antenna, frequency;
                     DateTime time;
                     int rssi, sensor;
 
-                    foreach (TagReadData readRssiData in readsRssI)
+                    foreach (TagReadData readRssiData in readsRssi)
                     {
                         TagReadData readSensorData = reads.FirstOrDefault(tag => tag.EpcString == readRssiData.EpcString);
 

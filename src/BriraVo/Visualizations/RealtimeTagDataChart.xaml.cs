@@ -116,8 +116,8 @@ namespace BriraVo.Visualizations
             // The X value is the raw tick count of the timestamp, so the X axis limits, step and
             // unit must all be given in ticks as well.
             var dayConfig = Mappers.Xy<DateTimeMeasure>()
-                .X(model => (double)model.TimeStamp.Ticks)   //use the date time as X
-                .Y(model => (double)model.Value);
+                .X(model => model.TimeStamp.Ticks)   //use the date time as X
+                .Y(model => model.Value);
 
             // This registers the mapper globally for DateTimeMeasure, so it also applies to any
             // other chart in the process that plots that type.
@@ -492,9 +492,7 @@ namespace BriraVo.Visualizations
             }
 
             Int64 maxTicks = lastTicks + System.TimeSpan.FromSeconds(defaultLeadTimeSeconds).Ticks;
-            DateTime raxisMax = new DateTime(maxTicks);
             Int64 minTicks = lastTicks - System.TimeSpan.FromSeconds(defaultTrailTimeSeconds).Ticks;
-            DateTime raxisMin = new DateTime(minTicks);
             AxisMax = maxTicks;
             AxisMin = minTicks;
         }
