@@ -8,8 +8,7 @@ namespace Bonjour
     public enum DNSSDFlags
     {
         /// <summary>
-        /// Values are single bits so they can be combined with bitwise OR, except MoreComing's 1
-        /// and Default's 4 which are also separate bits.
+        /// Values are single bits, so they can be combined with bitwise OR.
         /// </summary>
         kDNSSDFlagsMoreComing = 1,
         kDNSSDFlagsDefault = 4,
