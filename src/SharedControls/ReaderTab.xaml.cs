@@ -10,7 +10,7 @@ using System.Windows.Controls;
 namespace SharedControls
 {
     /// <summary>
-    /// Interaction logic for SharedControls.ReaderTab.xaml
+    /// Interaction logic for ReaderTab.xaml
     /// </summary>
     public partial class ReaderTab : BaseUIDataControl
     {
