@@ -172,14 +172,11 @@ namespace SharedControls
                         if (tag.IsUpdatedSensorCode(false)) {
                             TagData sensorData = tag.LatestSensorData();
                             if (sensorData != null) {
-                                // Built but never written or sent; only the sensor-code line below
-                                // (logStr2) goes to the file and queue.
-                                string logStr = tag.Epc + ", " + tag.ModelWithName + ", " + tag.Antenna + ", " + tag.Frequency + ", " + tag.RssiCode + ", " + tag.SensorCode + ", " + tag.TempDegC + ", " + tag.TempCode + ", " + tag.TimeStampUtc + ", " + tag.TempCalCode1Str + ", " + tag.TempCalTemp1Str + ", " + tag.TempCalCode2Str + ", " + tag.TempCalTemp2Str + ", " + tag.FarsensResistanceStr + ", " + tag.FarsensSoilMoistureStr;
                                 // Fills the first six columns from the latest sensor reading; the
                                 // trailing commas leave the other nine header columns empty so
                                 // every row keeps fifteen fields.
-                                string logStr2 = tag.Epc + ", " + tag.ModelWithName + ", " + sensorData.AntennaStr + ", " + sensorData.FrequencyStr + ", " + sensorData.RssiCodeStr + ", " + sensorData.SensorCodeStr + ", , , , , , , , , ";
-                                logFile.WriteLine(logStr2);
+                                string logStr = tag.Epc + ", " + tag.ModelWithName + ", " + sensorData.AntennaStr + ", " + sensorData.FrequencyStr + ", " + sensorData.RssiCodeStr + ", " + sensorData.SensorCodeStr + ", , , , , , , , , ";
+                                logFile.WriteLine(logStr);
                                 // Flushing after every row keeps the file current if the program
                                 // stops without StopData being called.
                                 logFile.Flush();
@@ -187,7 +184,7 @@ namespace SharedControls
                                 // Nothing in this class ever assigns the queue, so this send only
                                 // happens if it is set elsewhere.
                                 if (messageQueue != null) {
-                                    messageQueue.Send((object)logStr2);
+                                    messageQueue.Send(logStr);
                                 }
                             }
                         }
@@ -202,7 +199,7 @@ namespace SharedControls
                                 logFile.Flush();
 
                                 if (messageQueue != null) {
-                                    messageQueue.Send((object)logStr);
+                                    messageQueue.Send(logStr);
                                 }
                             }
                         }
@@ -225,7 +222,7 @@ namespace SharedControls
                                 logFile.Flush();
 
                                 if (messageQueue != null) {
-                                    messageQueue.Send((object)logStr);
+                                    messageQueue.Send(logStr);
                                 }
                             }
                         }

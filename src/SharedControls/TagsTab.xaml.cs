@@ -97,15 +97,12 @@ namespace SharedControls
 
       // add the new entries, update their all to the tag number
       int tagNum = 1;
-      int row;
       foreach (BraviRenTag tag in tagList)
       {
         // Index is rewritten on every update, so row numbers follow the order of tagList and not
         // any earlier numbering.
         tag.Index = tagNum;
-        row = tagsListView.Items.Add(tag);
-        // rowItem is never used after this; the GetItemAt lookup has no effect on the display.
-        var rowItem = tagsListView.Items.GetItemAt(row);
+        tagsListView.Items.Add(tag);
         tagNum++;
       }
 
